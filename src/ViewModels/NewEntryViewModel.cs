@@ -1,0 +1,16 @@
+using galbedex.Pages;
+using Microsoft.Maui;
+
+namespace galbedex.ViewModels
+{
+    /// <summary>
+    /// Holds no state or behaviour.
+    /// </summary>
+    class NewEntryViewModel
+    {
+        public NewEntryViewModel() {
+         
+
+        }
+    }
+}
