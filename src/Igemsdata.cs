@@ -16,6 +16,11 @@ public static class Igemsdata
 
 	static readonly HttpClient client = new HttpClient();
 
+	/// <summary>
+	/// The hotel server's address, kept as a preference so a device or a test can point the app at its own server.
+	/// </summary>
+	static string ServerAddress => Preferences.Get("ServerAddress", "https://mobile.hotelserver.example/mobile/");
+
 	internal static async Task<string> Booking(string resID)
 	{
 		string strResponse = "";
@@ -32,7 +37,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 			string strXml = sb.ToString();
-			string result = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/booking", new StringContent(strXml))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "booking", new StringContent(strXml))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -84,7 +89,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 			string strXml = sb.ToString();
-			string result = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/availability", new StringContent(strXml))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "availability", new StringContent(strXml))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -132,7 +137,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 			string strXml = sb.ToString();
-			string result = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/staticdata", new StringContent(strXml))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "staticdata", new StringContent(strXml))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -176,7 +181,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 			string strXml = sb.ToString();
-			string result = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/mobiledata", new StringContent(strXml))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "mobiledata", new StringContent(strXml))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -222,7 +227,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 			string strXml = sb.ToString();
-			string result = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/mobileproperties", new StringContent(strXml))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "mobileproperties", new StringContent(strXml))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -280,7 +285,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 			string strXml = sb.ToString();
-			string result = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/search", new StringContent(strXml))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "search", new StringContent(strXml))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -324,7 +329,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 			string strXml = sb.ToString();
-			string result = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/list", new StringContent(strXml))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "list", new StringContent(strXml))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -371,7 +376,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 			string strXml = sb.ToString();
-			string result = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/deleteblock", new StringContent(strXml))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "deleteblock", new StringContent(strXml))).Content.ReadAsStringAsync();
 
 			string GoodResult = "";
 			XmlDocument xml = new XmlDocument();
@@ -414,7 +419,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 			string strXml = sb.ToString();
-			string text = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/home", new StringContent(strXml))).Content.ReadAsStringAsync();
+			string text = await (await httpClient.PostAsync(ServerAddress + "home", new StringContent(strXml))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(text);
@@ -472,7 +477,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 			string strXml = sb.ToString();
-			string text = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/mobilenotes", new StringContent(strXml))).Content.ReadAsStringAsync();
+			string text = await (await httpClient.PostAsync(ServerAddress + "mobilenotes", new StringContent(strXml))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(text);
@@ -510,7 +515,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 
-			string result = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/mobilenewbooking", new StringContent(strXML.ToString()))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "mobilenewbooking", new StringContent(strXML.ToString()))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -555,7 +560,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 
-			string result = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/mobilenewblock", new StringContent(strXML.ToString()))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "mobilenewblock", new StringContent(strXML.ToString()))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -590,7 +595,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 
-			string result = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/mobileinvoice", new StringContent(strXML.ToString()))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "mobileinvoice", new StringContent(strXML.ToString()))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -635,7 +640,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 			string strXml = sb.ToString();
-			string result = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/rates", new StringContent(strXml))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "rates", new StringContent(strXml))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -679,7 +684,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 			string strXml = sb.ToString();
-			string result = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/audit", new StringContent(strXml))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "audit", new StringContent(strXml))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -722,7 +727,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 			string strXml = sb.ToString();
-			string result = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/bookingssummary", new StringContent(strXml))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "bookingssummary", new StringContent(strXml))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -765,7 +770,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 			string strXml = sb.ToString();
-			string result = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/occupancy", new StringContent(strXml))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "occupancy", new StringContent(strXml))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -811,7 +816,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 			string strXml = sb.ToString();
-			string result = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/ratesview", new StringContent(strXml))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "ratesview", new StringContent(strXml))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -850,7 +855,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 
-			string result = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/rateupdate", new StringContent(strXML.ToString()))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "rateupdate", new StringContent(strXML.ToString()))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -897,7 +902,7 @@ public static class Igemsdata
 				HttpClientHandler handler = new HttpClientHandler();
 				HttpClient httpClient = new HttpClient(handler);
 				string strXml = sb.ToString();
-				string text = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/singleentry", new StringContent(strXml))).Content.ReadAsStringAsync();
+				string text = await (await httpClient.PostAsync(ServerAddress + "singleentry", new StringContent(strXml))).Content.ReadAsStringAsync();
 
 				string strResponse = "";
 
@@ -939,7 +944,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 
-			string result = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/statemententry", new StringContent(strXML.ToString()))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "statemententry", new StringContent(strXML.ToString()))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -980,7 +985,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 
-			string result = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/statemententry", new StringContent(strXML.ToString()))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "statemententry", new StringContent(strXML.ToString()))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -1025,7 +1030,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 			string strXml = sb.ToString();
-			string result = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/expensedata", new StringContent(strXml))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "expensedata", new StringContent(strXml))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -1068,7 +1073,7 @@ public static class Igemsdata
 		HttpClientHandler handler = new HttpClientHandler();
 		HttpClient httpClient = new HttpClient(handler);
 		string strXml = sb.ToString();
-		string result = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/getversion", new StringContent(strXml))).Content.ReadAsStringAsync();
+		string result = await (await httpClient.PostAsync(ServerAddress + "getversion", new StringContent(strXml))).Content.ReadAsStringAsync();
 
 		return result;
 	}
@@ -1084,7 +1089,7 @@ public static class Igemsdata
 		HttpClientHandler handler = new HttpClientHandler();
 		HttpClient httpClient = new HttpClient(handler);
 
-		string result = await (await httpClient.PostAsync("https://mobile.hotelserver.example/mobile/checkedinout", new StringContent(strXML.ToString()))).Content.ReadAsStringAsync();
+		string result = await (await httpClient.PostAsync(ServerAddress + "checkedinout", new StringContent(strXML.ToString()))).Content.ReadAsStringAsync();
 
 		return strResponse;
 

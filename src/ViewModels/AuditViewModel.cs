@@ -5,8 +5,6 @@ using System.Net.Http;
 using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
 using galbedex.Models;
-using galbedex.Pages;
-using galbedex.Views.Resources;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Storage; 
 using Microsoft.Maui.ApplicationModel;

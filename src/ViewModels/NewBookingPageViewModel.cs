@@ -6,12 +6,8 @@ using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using System.Xml;
 using galbedex.Models;
-using Syncfusion.Licensing;
-using galbedex.Controls;
 using Microsoft.Maui.Controls;
-using galbedex.Pages;
 using Microsoft.Maui.ApplicationModel;
-using galbedex.Resources;
 
 
 namespace galbedex.ViewModels
@@ -135,8 +131,8 @@ namespace galbedex.ViewModels
                     adults = 2;
                     children = 0;
                     infants = 0;
-                    room = "--select--";
-                    roomtype = "--select--";
+                    room = "-select-";
+                    roomtype = "-select-";
                 }
                 else if(grid==GuestRoomID)
                 {

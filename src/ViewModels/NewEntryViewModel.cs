@@ -1,4 +1,3 @@
-using galbedex.Pages;
 using Microsoft.Maui;
 
 namespace galbedex.ViewModels

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Xml;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
-using galbedex.Views.Resources;
 
 namespace galbedex.ViewModels
 {

@@ -5,7 +5,6 @@ using System.Xml;
 using Microsoft.Maui.ApplicationModel;
 using galbedex.Models;
 using Microsoft.Maui.Storage;
-using galbedex.Pages;
 
 namespace galbedex.ViewModels
 {

@@ -115,7 +115,7 @@ namespace galbedex.ViewModels
                 tempRatesItems.Add(new RatesItems
                 {
                     ID = xn.SelectSingleNode("ID")?.InnerText,
-                    Room_rate = xn.SelectSingleNode("room_rate")?.InnerText + "Child rate:  " + xn.SelectSingleNode("child_rate")?.InnerText + "\nInfant rate:  " + xn.SelectSingleNode("infant_rate")?.InnerText + "\nRate Adjustment:  " + percentage + "%",
+                    Room_rate = xn.SelectSingleNode("room_rate")?.InnerText + "\nChild rate:  " + xn.SelectSingleNode("child_rate")?.InnerText + "\nInfant rate:  " + xn.SelectSingleNode("infant_rate")?.InnerText + "\nRate Adjustment:  " + percentage + "%",
                     ChildRate = xn.SelectSingleNode("child_rate")?.InnerText,
                     InfantRate = xn.SelectSingleNode("infant_rate")?.InnerText,
                     From_date = from_date,

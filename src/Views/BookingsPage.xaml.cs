@@ -1,7 +1,6 @@
 using System;
 using galbedex.ViewModels;
 using galbedex.Models;
-using galbedex.Helpers;
 
 
 namespace galbedex.Views

@@ -67,7 +67,7 @@ namespace galbedex.Views
             if (Todate < Fromdate)   // To date is less than from date.. ERROR
             { ErrorMsg = ErrorMsg + "From date cannot be after To date.\n"; }
 
-            if (RoomPicker.SelectedItem == "--select--")   // No Room selected - ERROR
+            if (RoomPicker.SelectedItem == "-select-")   // No Room selected - ERROR
             { ErrorMsg = ErrorMsg + "Select a Room.\n"; }
 
             if (ErrorMsg != "")  // Errors exist.. don't save booking

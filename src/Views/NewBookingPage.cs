@@ -85,11 +85,11 @@ public partial class NewBookingPage : ContentPage
         {
             input += "Arrive must be before Departure.\n";
         }
-        if (RoomPicker.SelectedItem == "--select--")
+        if (RoomPicker.SelectedItem == "-select-")
         {
             input += "Select a Room.\n";
         }
-        if (RoomTypePicker.SelectedItem == "--select--")
+        if (RoomTypePicker.SelectedItem == "-select-")
         {
             input += "Select a Room Type.\n";
         }

@@ -27,7 +27,7 @@ public partial class SearchPage : ContentPage
         // The tapped row's BindingContext is its BookingItems entry.
         var item = (BookingItems)((BindableObject)sender).BindingContext;
 
-        await Navigation.PushAsync(new BookingDetailPage(item.Id));
+        await Navigation.PushAsync(new BookingDetailPage(item.Id, 0));
     }
 
 }

@@ -4,7 +4,6 @@ using galbedex.Models;
 using galbedex.ViewModels;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
-using Syncfusion.Maui.Core;
 
 namespace galbedex.Views
 {
