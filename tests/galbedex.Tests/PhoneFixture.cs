@@ -44,6 +44,15 @@ public sealed class PhoneFixture : IAsyncLifetime
     /// <summary>Starts the app again keeping the preferences (a returning user).</summary>
     public string Restart() => Phone.Restart(clearPreferences: false);
 
+    /// <summary>A first run as the seed's user (property code DEMO), PIN login, then a tap on property
+    /// row (1 Seaview Guest House, 2 Garden Cottages): returns HomePage's screen.</summary>
+    public string LogIn(string user = "manager", int property = 1)
+    {
+        StartFresh();
+        return Do("tap Continue", "type PropertyCode DEMO", "type Username " + user, "type NewPin 1234",
+            "type RepeatPin 1234", "tap Save", "type Pin 1234", "tap Log In", "row " + property);
+    }
+
     public async Task InitializeAsync()
     {
         server = await HotelServer.HotelServerHost.StartAsync("http://127.0.0.1:0");
