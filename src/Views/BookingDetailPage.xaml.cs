@@ -114,10 +114,14 @@ namespace galbedex.Views
 
                 // Convert.ToBoolean gives false for a missing node (null) and accepts
                 // "True"/"False" in any case; any other text throws FormatException. Setting
-                // IsToggled raises the switch's Toggled event whenever the value changes, so any
-                // Toggled handler on these switches runs during load.
+                // IsToggled raises the switch's Toggled event, so SwitchChecked is detached while
+                // the stored values are shown and does not post them back half set.
+                SwitchIn.Toggled -= SwitchChecked;
+                SwitchOut.Toggled -= SwitchChecked;
                 SwitchIn.IsToggled = Convert.ToBoolean(node.SelectSingleNode("CheckedIn")?.InnerText);
                 SwitchOut.IsToggled = Convert.ToBoolean(node.SelectSingleNode("CheckedOut")?.InnerText);
+                SwitchIn.Toggled += SwitchChecked;
+                SwitchOut.Toggled += SwitchChecked;
             }
 
             // rooms
