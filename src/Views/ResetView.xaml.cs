@@ -11,6 +11,7 @@ public partial class ResetView : ContentPage
     {
         // Saved values are overwritten with blanks, not removed; the ID becomes "0".
         Preferences.Set("CurrentTheme", false);
+        App.CurrentTheme = false;
         Preferences.Set("PropertyCode", "");
         Preferences.Set("PropertyID", "0");
         Preferences.Set("Username", "");
