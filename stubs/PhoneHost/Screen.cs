@@ -63,9 +63,10 @@ static class Tree
         return rows;
     }
 
-    /// <summary>The kind of an element the user types into, picks, toggles or scrolls; null for others.</summary>
+    /// <summary>The kind of an element the user types into, picks, toggles or scrolls, or of a button without text; null for others.</summary>
     public static string Kind(Element e) => e switch
     {
+        Button b when string.IsNullOrEmpty(b.Text) => "Button",
         _ when TypeName(e) == "SfNumericEntry" => "NumericEntry",
         Entry => "Entry",
         Editor => "Editor",
@@ -232,7 +233,7 @@ static class ScreenText
             case Label label:
                 return Tree.OneLine(Tree.LabelText(label));
             case Button button:
-                return $"[{(string.IsNullOrEmpty(button.Text) ? "#" + Tree.Name(button) : Tree.OneLine(button.Text))}]{disabled}";
+                return $"[{(string.IsNullOrEmpty(button.Text) ? "#" + id : Tree.OneLine(button.Text))}]{disabled}";
             case SearchBar search:
                 return $"{id}: search \"{search.Text}\"{disabled}";
             case Entry entry:
@@ -273,13 +274,14 @@ static class Drive
     public static void Tap(Page page, string target, Action<Element> attach)
     {
         if (target.Length == 0) throw new HostException("tap what? (tap TEXT|NAME)");
+        var ids = Tree.Ids(page);
         foreach (var pass in new[] { true, false })   // first by text, then by name
         {
             foreach (var e in Tree.All(page))
             {
                 switch (e)
                 {
-                    case Button b when pass ? Same(b.Text, target) : Same(Tree.Name(b), target):
+                    case Button b when pass ? Same(b.Text, target) : Same(Tree.Name(b), target) || Same(ids.GetValueOrDefault(b), target):
                         Enabled(b, target);
                         ((IButton)b).Pressed();
                         ((IButton)b).Released();
