@@ -26,7 +26,7 @@ public sealed class Phone
     /// <summary>Command timeout: how long a command may keep the app busy before the page is printed anyway.</summary>
     public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(30);
 
-    /// <summary>How long the app must stay idle (no UI work, no HTTP call in flight) to count as settled.</summary>
+    /// <summary>How long the app must stay idle (no UI work, HTTP call or pool work waiting) to count as settled.</summary>
     public TimeSpan Settle { get; set; } = TimeSpan.FromMilliseconds(100);
 
     public string PreferencesFile { get; private set; }
@@ -291,14 +291,15 @@ public sealed class Phone
         return TakeEvents() + screen;
     }
 
-    /// <summary>Waits until the UI thread has no work and no HTTP call is in flight for Settle, or Timeout.</summary>
+    /// <summary>Waits until the UI thread has no work, no HTTP call is in flight and no pool work waits (a server call
+    /// the app starts with Task.Run, a reply being read) for Settle, or Timeout.</summary>
     public bool WaitIdle()
     {
         var start = DateTime.UtcNow;
         DateTime? quietSince = null;
         while (DateTime.UtcNow - start < Timeout)
         {
-            if (ui.IsBusy || http.IsBusy)
+            if (ui.IsBusy || http.IsBusy || ThreadPool.PendingWorkItemCount > 0)
                 quietSince = null;
             else if (quietSince == null)
                 quietSince = DateTime.UtcNow;
