@@ -2,7 +2,7 @@
 // the do-nothing handlers MAUI needs to attach pages, and the platform services the app reaches through
 // MAUI Essentials (Preferences kept in a file, Connectivity always online, Browser/Launcher/Email printed).
 using System.Collections.Concurrent;
-using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using System.Globalization;
 using System.Reflection;
 using System.Text.Json;
@@ -130,28 +130,28 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
     }
 }
 
-/// <summary>Counts the HTTP requests in flight (through HttpClient's activity source), so the host can wait
-/// for the app's server calls to come back before it prints the page.</summary>
-sealed class HttpWatch : IDisposable
+/// <summary>Counts the HTTP requests in flight (through HttpClient's own events), so the host can wait for the
+/// app's server calls to come back before it prints the page. RequestStart is raised on the caller's thread as
+/// the call is made and RequestStop once the reply's body is read; the activity source's span is narrower (a new
+/// handler starts it on the thread pool, and it ends at the reply's headers), which left the host printing the
+/// page while a call was still on its way.</summary>
+sealed class HttpWatch : EventListener
 {
-    readonly ActivityListener listener;
     int inFlight;
 
-    public HttpWatch()
+    protected override void OnEventSourceCreated(EventSource source)
     {
-        listener = new ActivityListener
-        {
-            ShouldListenTo = source => source.Name == "System.Net.Http",
-            Sample = (ref ActivityCreationOptions<ActivityContext> _) => ActivitySamplingResult.AllData,
-            ActivityStarted = _ => Interlocked.Increment(ref inFlight),
-            ActivityStopped = _ => Interlocked.Decrement(ref inFlight),
-        };
-        ActivitySource.AddActivityListener(listener);
+        if (source.Name == "System.Net.Http")
+            EnableEvents(source, EventLevel.Informational);
+    }
+
+    protected override void OnEventWritten(EventWrittenEventArgs e)
+    {
+        if (e.EventName == "RequestStart") Interlocked.Increment(ref inFlight);
+        else if (e.EventName == "RequestStop") Interlocked.Decrement(ref inFlight);
     }
 
     public bool IsBusy => Volatile.Read(ref inFlight) > 0;
-
-    public void Dispose() => listener.Dispose();
 }
 
 /// <summary>Handler for every page: a plain object as its platform view. It completes stack navigation at once
