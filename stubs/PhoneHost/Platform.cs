@@ -130,9 +130,11 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
     }
 }
 
-/// <summary>Counts the HTTP requests in flight (through HttpClient's "System.Net.Http" events, whose RequestStop
-/// comes once the response content is read, not at its headers as the activity's stop does), so the host can
-/// wait for the app's server calls to come back before it prints the page.</summary>
+/// <summary>Counts the HTTP requests in flight (through HttpClient's own events), so the host can wait for the
+/// app's server calls to come back before it prints the page. RequestStart is raised on the caller's thread as
+/// the call is made and RequestStop once the reply's body is read; the activity source's span is narrower (a new
+/// handler starts it on the thread pool, and it ends at the reply's headers), which left the host printing the
+/// page while a call was still on its way.</summary>
 sealed class HttpWatch : EventListener
 {
     int inFlight;
