@@ -9,6 +9,10 @@ public partial class AuditPage : ContentPage
     {
         InitializeComponent();
         this.Title = App.Title;
+        // Setting the picker to the date it already holds raises no DateSelected, so that date's
+        // actions are loaded here.
+        if (pickerButton.Date == App.StatusDate.Date)
+            viewModel.GetEvents(App.StatusDate.ToString("yyyy-MM-dd"));
         // Formatting to "dd MMM yyyy" and parsing back drops the time of day, so the picker gets a
         // date at midnight.
         pickerButton.Date = Convert.ToDateTime(App.StatusDate.ToString("dd MMM yyyy"));
