@@ -120,7 +120,7 @@ public class BookingEditTests
         Assert.Contains($"[{changed}]", grid[1]);
         Assert.DoesNotContain(text, string.Join("\n", grid));
 
-        screen = phone.Do("tap Home", "tap Audit", "date pickerButton " + Ymd(DateTime.Today.AddDays(-1)), "date pickerButton " + Ymd(DateTime.Today));
+        screen = phone.Do("tap Home", "tap Audit", "date pickerButton " + Ymd(DateTime.Today));
         var row = Regex.Match(screen, @"(\d+)\. [^\n]*\| " + changed + @" \| Block modified").Groups[1].Value;
         screen = phone.Do("row " + row);
         Assert.Contains($"SurnameEdit: \"{changed}\"", screen);

@@ -47,9 +47,8 @@ public class RatesAndReportsTests
             "pick AgentPicker Sunshine Tours", $"date pickerArrive {arrive:yyyy-MM-dd}", $"date pickerDepart {arrive.AddDays(3):yyyy-MM-dd}",
             "pick RoomPicker " + room, "pick RoomTypePicker " + type, "type RateEdit 100.00", "type DiscountEdit 10", "tap Save Booking");
 
-    /// <summary>Home -> Audit on today's date (the picker opens on it, so another day is picked first).</summary>
-    string AuditToday() =>
-        phone.Do("tap Home", "tap Audit", $"date pickerButton {DateTime.Today.AddDays(-1):yyyy-MM-dd}", $"date pickerButton {DateTime.Today:yyyy-MM-dd}");
+    /// <summary>Home -> Audit, which opens on today's date.</summary>
+    string AuditToday() => phone.Do("tap Home", "tap Audit");
 
     [Fact]
     public void J18_Rates_show_each_day_of_the_plan_with_its_rates_and_restrictions()
