@@ -39,6 +39,30 @@ internal class CommonCode
 		return connectStatus;
 	}
 
+	// The new PIN's checks, shared by the credentials page and Change PIN: one line per problem,
+	// "" when the new PIN and its repeat are fine.
+	public static string NewPinErrors(string newP, string repeatP)
+	{
+		string errors = "";
+		if (string.IsNullOrEmpty(newP))
+		{
+			errors += "Enter new PIN.\n";
+		}
+		else if (newP.Length != 4)
+		{
+			errors += "New PIN must be 4 digits.\n";
+		}
+		else if (string.IsNullOrEmpty(repeatP))
+		{
+			errors += "Enter Repeat PIN.\n";
+		}
+		else if (newP != repeatP)
+		{
+			errors += "New PIN must match Repeat PIN.\n";
+		}
+		return errors;
+	}
+
 	// General error handling
 	public static string ConnError(string ErrorCode)
 	{

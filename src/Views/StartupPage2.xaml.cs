@@ -32,22 +32,7 @@ public partial class StartupPage2 : ContentPage
             errors += "Enter Username.\n";
         }
 
-        if (string.IsNullOrEmpty(newP))
-        {
-            errors += "Enter new PIN.\n";
-        }
-        else if (newP.Length != 4)
-        {
-            errors += "New PIN must be 4 digits.\n";
-        }
-        else if (string.IsNullOrEmpty(repeatP))
-        {
-            errors += "Enter Repeat PIN.\n";
-        }
-        else if (newP != repeatP)
-        {
-            errors += "New PIN must match Repeat PIN.\n";
-        }
+        errors += CommonCode.NewPinErrors(newP, repeatP);
 
         if (errors != "")
         {
