@@ -132,7 +132,7 @@ public class BookingDetailTests
     {
         Open("DEMO-1003");
         var before = Balances(phone.Do("tap Guest Account"));
-        var desc = "Taxi " + Guid.NewGuid().ToString("N")[..6];
+        var desc = PhoneFixture.Unique("Taxi ");
         var screen = phone.Do("tap Add Entry", "type DescEdit " + desc, "type AmountEdit 30.00", "pick pickerDrCr CHARGE", "tap Save");
         Assert.Contains("Guest Account*", screen);
         Assert.Equal(before[0] + 30m, Balances(screen)[0]);

@@ -2,6 +2,7 @@
 // the rules they rest on. Each test books on a random far date with a unique name, so others' data stays apart.
 using System.Text.RegularExpressions;
 using Microsoft.Maui;
+using static galbedex.Tests.PhoneFixture;
 
 namespace galbedex.Tests;
 
@@ -15,8 +16,6 @@ public class BookingEditTests
     static string Ymd(DateTime d) => d.ToString("yyyy-MM-dd");
 
     static DateTime Far() => DateTime.Today.AddDays(Random.Shared.Next(400, 4000));
-
-    static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N")[..6];
 
     string Book(string surname, DateTime arrive, int nights, string room = "Room 1", string type = "Double") =>
         phone.Do("tap New", "tap New Reservation", "type SurnameEdit " + surname, "type ForenameEdit Ann",

@@ -44,6 +44,9 @@ public sealed class PhoneFixture : IAsyncLifetime
     /// <summary>Starts the app again keeping the preferences (a returning user).</summary>
     public string Restart() => Phone.Restart(clearPreferences: false);
 
+    /// <summary>A name no other test uses: prefix and six hex digits.</summary>
+    public static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N")[..6];
+
     /// <summary>A first run as the seed's user (property code DEMO), PIN login, then a tap on property
     /// row (1 Seaview Guest House, 2 Garden Cottages): returns HomePage's screen.</summary>
     public string LogIn(string user = "manager", int property = 1)

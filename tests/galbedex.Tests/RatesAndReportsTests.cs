@@ -3,6 +3,7 @@
 // of 2035-2040, so other tests' data does not meet them.
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
+using static galbedex.Tests.PhoneFixture;
 
 namespace galbedex.Tests;
 
@@ -13,8 +14,6 @@ public class RatesAndReportsTests
     readonly PhoneFixture phone;
 
     public RatesAndReportsTests(PhoneFixture phone) => this.phone = phone;
-
-    static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N")[..6];
 
     static DateTime SomeMonth() => new(2035 + random.Next(6), 1 + random.Next(12), 1);
 
