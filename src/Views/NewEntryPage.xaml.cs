@@ -15,6 +15,9 @@ public partial class NewEntryPage : ContentPage
 {
 	public EntryItems EntryItem { get; set; }
 
+    // Completes once the expense list is on pickerExpense; an edited expense is selected only after that.
+    private Task expenseItemsLoaded = Task.CompletedTask;
+
     public NewEntryPage(bool AgentAccount, string mode, string entryID, string entryType)
     {
         InitializeComponent();
@@ -32,7 +35,7 @@ public partial class NewEntryPage : ContentPage
         // The expense list is cached on App and fetched once per app run. Later pages reuse it.
         if (App.Expenses == null)
         {
-            FetchExpenseItems();
+            expenseItemsLoaded = FetchExpenseItems();
         }
         else
         {
@@ -214,6 +217,7 @@ public partial class NewEntryPage : ContentPage
                 // avoids dividing by zero.
                 var qty = Convert.ToDouble(EntryItem.EntryQty);
                 var amt = Convert.ToDouble(EntryItem.EntryAmt);
+                await expenseItemsLoaded;
 
                 if (qty != 1 && qty != 0) {
                     amt = amt / qty;
@@ -230,7 +234,7 @@ public partial class NewEntryPage : ContentPage
         BindingContext = this;
     }
 
-    private async void FetchExpenseItems()
+    private async Task FetchExpenseItems()
     {
         XmlDocument xmlList = new XmlDocument();
         xmlList.LoadXml(await Igemsdata.ExpenseData());
