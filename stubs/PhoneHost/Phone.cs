@@ -1,6 +1,7 @@
 // Stands in for the phone platform: starts the app as a platform does (MauiProgram.CreateMauiApp(), the window
 // the app creates, handlers on every page), answers its dialogs, and drives the current page with the moves a
-// user makes (tap, type, pick, date, toggle, row, answer, back), printing the page as text after each one.
+// user makes (tap, type, pick, date, toggle, row, answer, back) or the network does (offline, online), printing
+// the page as text after each one.
 using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls.Internals;
@@ -12,6 +13,7 @@ public sealed class Phone
 {
     readonly UiThread ui = new();
     readonly HttpWatch http = new();
+    readonly PhoneConnectivity connectivity = new();
     readonly List<string> events = new();
     readonly object eventsGate = new();
     FilePreferences preferences;
@@ -62,7 +64,7 @@ public sealed class Phone
     void Boot(string serverUrl)
     {
         preferences = new FilePreferences(PreferencesFile);
-        Opener.Install(preferences, new OnlineConnectivity(), new Opener(Report), ui);
+        Opener.Install(preferences, connectivity, new Opener(Report), ui);
         if (serverUrl != null)
             preferences.Set("ServerAddress", serverUrl);
         DispatcherProvider.SetCurrent(ui);
@@ -264,6 +266,8 @@ public sealed class Phone
             case "toggle": Drive.Toggle(page, rest, AttachView); break;
             case "row": Drive.Row(page, name, text); break;
             case "answer": nextAnswer = rest; break;
+            case "offline": connectivity.Switch(NetworkAccess.None); break;
+            case "online": connectivity.Switch(NetworkAccess.Internet); break;
             case "back":
                 var modal = Window.Navigation.ModalStack;
                 if (modal.Count > 0)
@@ -274,7 +278,7 @@ public sealed class Phone
                     throw new HostException("back: nothing to go back to (a phone would close the app)");
                 break;
             case "quit": break;
-            default: throw new HostException($"unknown command \"{verb}\" (tap, type, pick, date, toggle, row, answer, back, quit)");
+            default: throw new HostException($"unknown command \"{verb}\" (tap, type, pick, date, toggle, row, answer, offline, online, back, quit)");
         }
     }
 

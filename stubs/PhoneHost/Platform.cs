@@ -1,6 +1,7 @@
 // Stands in for the phone platform (no MAUI workload or device here): the UI thread and its dispatcher,
 // the do-nothing handlers MAUI needs to attach pages, and the platform services the app reaches through
-// MAUI Essentials (Preferences kept in a file, Connectivity always online, Browser/Launcher/Email printed).
+// MAUI Essentials (Preferences kept in a file, Connectivity switched by the console's offline/online,
+// Browser/Launcher/Email printed).
 using System.Collections.Concurrent;
 using System.Diagnostics.Tracing;
 using System.Globalization;
@@ -303,12 +304,18 @@ sealed class NamedFontSizes : Microsoft.Maui.Controls.Internals.IFontNamedSizeSe
     };
 }
 
-/// <summary>Always online.</summary>
-sealed class OnlineConnectivity : IConnectivity
+/// <summary>Online until the console's "offline" command, online again after "online"; each switch raises ConnectivityChanged.</summary>
+sealed class PhoneConnectivity : IConnectivity
 {
     public IEnumerable<ConnectionProfile> ConnectionProfiles => new[] { ConnectionProfile.WiFi };
-    public NetworkAccess NetworkAccess => NetworkAccess.Internet;
-    public event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged { add { } remove { } }
+    public NetworkAccess NetworkAccess { get; private set; } = NetworkAccess.Internet;
+    public event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
+
+    public void Switch(NetworkAccess access)
+    {
+        NetworkAccess = access;
+        ConnectivityChanged?.Invoke(this, new ConnectivityChangedEventArgs(access, ConnectionProfiles));
+    }
 }
 
 /// <summary>Browser, Launcher and Email: what the app opens is reported (printed), nothing is opened.</summary>
