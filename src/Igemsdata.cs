@@ -155,11 +155,9 @@ public static class Igemsdata
 				strResponse = "unauthorised";
 			}
 		}
-		catch (Exception ex)
+		catch
 		{
-			// Here the caught exception's message is returned instead of "servererror", so callers
-			// see free text that could match neither sentinel.
-			strResponse = ex.Message;
+			strResponse = "servererror";
 		}
 
 		return strResponse;
@@ -199,9 +197,9 @@ public static class Igemsdata
 				strResponse = "unauthorised";
 			}
 		}
-		catch (Exception ex)
+		catch
 		{
-			strResponse = ex.Message;
+			strResponse = "servererror";
 		}
 
 		return strResponse;
@@ -245,9 +243,9 @@ public static class Igemsdata
 				strResponse = "unauthorised";
 			}
 		}
-		catch (Exception ex)
+		catch
 		{
-			strResponse = ex.Message;
+			strResponse = "servererror";
 		}
 
 		return strResponse;
@@ -1079,17 +1077,34 @@ public static class Igemsdata
 	}
 
 	/// <summary>
-	/// The response is read but discarded. This always returns an empty string, and exceptions
-	/// propagate because nothing catches them.
+	/// Returns an empty string on success, as DeleteBlock does, and "unauthorised" or "servererror"
+	/// when the server refuses the update or cannot be reached.
 	/// </summary>
 	public static async Task<string> CheckedInOut(string strXML)
 	{
 		string strResponse = "";
+		try
+		{
+			HttpClientHandler handler = new HttpClientHandler();
+			HttpClient httpClient = new HttpClient(handler);
 
-		HttpClientHandler handler = new HttpClientHandler();
-		HttpClient httpClient = new HttpClient(handler);
+			string result = await (await httpClient.PostAsync(ServerAddress + "checkedinout", new StringContent(strXML.ToString()))).Content.ReadAsStringAsync();
 
-		string result = await (await httpClient.PostAsync(ServerAddress + "checkedinout", new StringContent(strXML.ToString()))).Content.ReadAsStringAsync();
+			string GoodResult = "";
+			XmlDocument xml = new XmlDocument();
+			xml.LoadXml(result);
+
+			foreach (XmlNode thing in xml.GetElementsByTagName("response"))
+			{
+				GoodResult = thing.SelectSingleNode("success")?.InnerText;
+			}
+			if (GoodResult != "true")
+				strResponse = "unauthorised";
+		}
+		catch
+		{
+			strResponse = "servererror";
+		}
 
 		return strResponse;
 

@@ -47,9 +47,8 @@ namespace galbedex.ViewModels
             {
                 BookingItems record = new BookingItems();
                 record.Id = item.SelectSingleNode("ID")?.InnerText;
-                // Firstname has no null check, so a record without it throws; a missing Surname
-                // gives ", Firstname".
-                record.Surname = item.SelectSingleNode("Surname")?.InnerText +", "+ item.SelectSingleNode("Firstname").InnerText ;
+                // A missing Surname gives ", Firstname" and a missing Firstname "Surname, ".
+                record.Surname = item.SelectSingleNode("Surname")?.InnerText +", "+ item.SelectSingleNode("Firstname")?.InnerText ;
                 record.BookingRef = item.SelectSingleNode("BookingRef")?.InnerText;
                 record.Arrive = item.SelectSingleNode("Arrive")?.InnerText;
                 record.Depart = item.SelectSingleNode("Depart")?.InnerText;

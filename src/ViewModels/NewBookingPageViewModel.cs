@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Threading.Tasks;
 using System.Xml;
 using galbedex.Models;
@@ -45,11 +46,14 @@ namespace galbedex.ViewModels
 
             // Task.Run with .Result blocks a pool thread rather than the UI thread while waiting.
             string result =await Task.Run(() => Igemsdata.Booking(resID).Result);
-            
+            if (result == "connerror" || result == "servererror" || result == "unauthorised")
+            {
+                await App.Current.MainPage.DisplayAlertAsync("Error", CommonCode.ConnError(result), "OK");
+                return;
+            }
+
             XmlDocument xmlDoc = new XmlDocument();
 
-            // No check for the error strings other fetches handle, so an error reply fails here in
-            // LoadXml.
             xmlDoc.LoadXml(result);
             XmlNodeList xmllist = xmlDoc.GetElementsByTagName("BookingDetails");
 
@@ -138,9 +142,9 @@ namespace galbedex.ViewModels
                 {
                     arrive = item.SelectSingleNode("RoomArrive")?.InnerText;
                     depart = item.SelectSingleNode("RoomDepart")?.InnerText;
-                    // Rate must parse as a decimal; a missing node gives null, which
-                    // Convert.ToDecimal turns into 0.
-                    rate = Convert.ToDecimal(item.SelectSingleNode("Rate")?.InnerText).ToString("N2");
+                    // Rate must parse as an invariant decimal ("95.50"); a missing node gives null,
+                    // which Convert.ToDecimal turns into 0.
+                    rate = Convert.ToDecimal(item.SelectSingleNode("Rate")?.InnerText, CultureInfo.InvariantCulture).ToString("N2");
 
                     // adults, children and infants must exist and be numeric or double.Parse
                     // throws.

@@ -33,8 +33,13 @@ namespace galbedex.ViewModels
             App.PropertyCode = Preferences.Get("PropertyCode", "");
             App.Username = Preferences.Get("Username", "");
             XmlDocument xmlList = new XmlDocument();
-            // The reply is parsed without checking for the error strings other fetches handle.
-            xmlList.LoadXml(await Igemsdata.PropertyList(App.PropertyCode,App.Username, App.StatusDate.ToString("yyyy-MM-dd")));
+            string result = await Igemsdata.PropertyList(App.PropertyCode,App.Username, App.StatusDate.ToString("yyyy-MM-dd"));
+            if (result == "connerror" || result == "servererror" || result == "unauthorised")
+            {
+                await App.Current.MainPage.DisplayAlertAsync("Error", CommonCode.ConnError(result), "OK");
+                return;
+            }
+            xmlList.LoadXml(result);
 
             XmlNodeList xmllist = xmlList.GetElementsByTagName("user");
             Properties.Clear();
@@ -48,8 +53,9 @@ namespace galbedex.ViewModels
                     // roleid is overwritten per authorised user, so the last one wins.
                     App.roleid = user.SelectSingleNode("roleid").InnerText;
 
-                    // The Property list is read from the whole document, so each authorised user
-                    // adds the full set again.
+                    // The Property list is read from the whole document, so it is cleared first and
+                    // a second authorised user does not add the full set again.
+                    Properties.Clear();
                     foreach (XmlNode item in xmlList.GetElementsByTagName("Property"))
                     {
                         // counts is "arrivals/departures/stayovers/provisional"; fewer than four

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Xml;
 using galbedex.Models;
@@ -77,12 +78,12 @@ namespace galbedex.ViewModels
                 {
 
                     string sid = info.SelectSingleNode("ID").InnerText;
-                    string ssurname = info.SelectSingleNode("Surname").InnerText + ", " + info.SelectSingleNode("Firstname").InnerText;
+                    string ssurname = info.SelectSingleNode("Surname").InnerText + ", " + info.SelectSingleNode("Firstname")?.InnerText;
                     string sbooking = info.SelectSingleNode("BookingRef").InnerText;
-                    // Text without an offset is read as device-local time. It is converted to UTC
-                    // before the day is shown, so near midnight the shown day can shift.
-                    DateTime checkindt = DateTime.Parse(info.SelectSingleNode("Arrive").InnerText).ToUniversalTime();
-                    DateTime checkoutdt = DateTime.Parse(info.SelectSingleNode("Depart").InnerText).ToUniversalTime();
+                    // Text without an offset is read as UTC, like text ending in Z, so a date-only
+                    // value shows its own day whatever the device's time zone.
+                    DateTime checkindt = DateTime.Parse(info.SelectSingleNode("Arrive").InnerText, null, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
+                    DateTime checkoutdt = DateTime.Parse(info.SelectSingleNode("Depart").InnerText, null, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
                     string sstatus = info.SelectSingleNode("status").InnerText;
 
                     // The month abbreviation follows the current culture.

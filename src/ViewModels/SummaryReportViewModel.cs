@@ -19,9 +19,12 @@ namespace galbedex.ViewModels
 
         public async void GetRecords(string ReportDate)
         {
-            // No error-string check is made here, so a non-XML response makes LoadXml throw inside
-            // an async void method.
             string response = await Igemsdata.BookingsSummary(ReportDate);
+            if (response == "connerror" || response == "servererror" || response == "unauthorised")
+            {
+                await App.Current.MainPage.DisplayAlertAsync("Error", CommonCode.ConnError(response), "OK");
+                return;
+            }
 
             XmlDocument xmlDoc = new XmlDocument();
 

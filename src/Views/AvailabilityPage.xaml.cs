@@ -101,7 +101,7 @@ public partial class AvailabilityPage : ContentPage
 
                 if (a == 0 && i > 0)
                 {
-                    var thisday = today.AddDays(i).DayOfWeek;
+                    var thisday = today.AddDays(i - 1).DayOfWeek;
                     if (today.AddDays(i - 1) == DateTime.Today)
                     {
                         hlcolour = Color.FromRgba("#7B3F00");
@@ -154,10 +154,10 @@ public partial class AvailabilityPage : ContentPage
 
                 else
                 {
-                    // The match needs the start to equal the column's date exactly, time of day
-                    // included. Only the first event per unit and day is drawn, and one that
+                    // The match needs the start's day to equal the column's date; its time of day
+                    // is ignored. Only the first event per unit and day is drawn, and one that
                     // starts before the first column has no cell.
-                    var foundItem = Events.FirstOrDefault(item => item.StartTime == today.AddDays(i - 1) && item.Resources == unitid);
+                    var foundItem = Events.FirstOrDefault(item => item.StartTime.Date == today.AddDays(i - 1) && item.Resources == unitid);
 
                     if(foundItem!=null)
                     { 
@@ -240,6 +240,9 @@ public partial class AvailabilityPage : ContentPage
             }
         }
 
+        // Cleared again once the reply is in, so two builds started close together leave one grid.
+        ResourceVLayout.Children.Clear();
+        VLayout.Children.Clear();
         VLayout.Add(dategrid);
         ResourceVLayout.Add(propgrid);
     }
@@ -308,10 +311,10 @@ public partial class AvailabilityPage : ContentPage
 
             var startdate = DateTime.Parse(node.SelectSingleNode("In").InnerText);
             var enddate = DateTime.Parse(node.SelectSingleNode("Out").InnerText);
-            var totald = (enddate - startdate);
-            // Whole days, truncated. In 1 Mar 14:00 and Out 4 Mar 10:00 give 2 days 20 hours, so
-            // Days is 2.
-            var totaldays = totald.Days;
+            var totald = (enddate.Date - startdate.Date);
+            // Calendar days, times of day ignored, and at least one column. In 1 Mar 14:00 and
+            // Out 4 Mar 10:00 give 3 days; In and Out on the same day give 1.
+            var totaldays = Math.Max(1, totald.Days);
 
             var @event = new Event();
             @event = new Event

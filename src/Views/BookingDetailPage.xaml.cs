@@ -140,7 +140,7 @@ namespace galbedex.Views
                     Room = node.SelectSingleNode("Room")?.InnerText,
                     RoomArrive = node.SelectSingleNode("RoomArrive").InnerText,
                     RoomDepart = node.SelectSingleNode("RoomDepart").InnerText,
-                    Rate = Convert.ToDecimal(node.SelectSingleNode("Rate").InnerText).ToString("N2"),
+                    Rate = Convert.ToDecimal(node.SelectSingleNode("Rate").InnerText, System.Globalization.CultureInfo.InvariantCulture).ToString("N2"),
                     ID = node.SelectSingleNode("ID").InnerText,
                     RoomType = node.SelectSingleNode("RoomType").InnerText,
                     Adults = node.SelectSingleNode("adults").InnerText,
@@ -370,8 +370,9 @@ namespace galbedex.Views
                 XMLstring.Append("<resid>" + App.resID + "</resid>\r\n");
                 XMLstring.Append("<invoicetype>" + InvoiceType + "</invoicetype>\r\n");
                 // The surname is escaped because it is free text placed inside an XML element. The
-                // other values are inserted as they are.
-                XMLstring.Append("<invoicename>" + System.Security.SecurityElement.Escape(Item.Surname) + "</invoicename>\r\n");
+                // other values are inserted as they are. A booking that failed to load has no Item,
+                // and the name is left empty.
+                XMLstring.Append("<invoicename>" + System.Security.SecurityElement.Escape(Item?.Surname) + "</invoicename>\r\n");
                 XMLstring.Append("</invoice>\r\n");
 
                 // The service returns either an error string or an invoice name, which is appended
@@ -391,10 +392,11 @@ namespace galbedex.Views
 
         private async void EmailClicked(object sender, EventArgs e)
         {
-            // Formatting through "{0}" turns a null email into "", so the list is never null.
+            // Formatting through "{0}" turns a null email, or a booking that failed to load, into
+            // "", so the list is never null.
             // Splitting on ';' with None keeps empty parts, so "a@x;b@y" gives two recipients and
             // "a@x;" gives "a@x" and "".
-            List<string> result = string.Format("{0}", Item.Email).Split(Convert.ToChar(";"), StringSplitOptions.None).ToList();
+            List<string> result = string.Format("{0}", Item?.Email).Split(Convert.ToChar(";"), StringSplitOptions.None).ToList();
 
             await SendEmail(result);
         }
@@ -513,9 +515,16 @@ namespace galbedex.Views
                     "resid=\"" + App.resID + "\" checkedin=\"" + SwitchIn.IsToggled.ToString() + "\" " +
                     "checkedout=\"" + SwitchOut.IsToggled.ToString() + "\" key=\"YOUR_API_KEY\"/>");
                 XMLstring.Append("</booking>");
-                // The result of this call is not checked, so a failed update leaves the switch in
-                // its new position.
-                await Igemsdata.CheckedInOut(Convert.ToString(XMLstring));
+                // A failed update is reported and the switch is put back, with SwitchChecked
+                // detached so nothing is posted again.
+                string result = await Igemsdata.CheckedInOut(Convert.ToString(XMLstring));
+                if (result == "connerror" || result == "servererror" || result == "unauthorised")
+                {
+                    await DisplayAlertAsync("Error", CommonCode.ConnError(result), "OK");
+                    ((Switch)sender).Toggled -= SwitchChecked;
+                    ((Switch)sender).IsToggled = !e.Value;
+                    ((Switch)sender).Toggled += SwitchChecked;
+                }
             }
         }
         #endregion ------------------------------------

@@ -36,7 +36,7 @@ public partial class LoginPage : ContentPage
 
         string result = await Igemsdata.StaticData();
 
-        // StaticData returns the exception text when the server cannot be reached.
+        // StaticData returns "unauthorised" or "servererror" in place of XML when it fails.
         XmlDocument xmlList = new XmlDocument();
         try
         {

@@ -157,11 +157,11 @@ namespace galbedex.Views
             // Extract data from XML
             foreach (System.Xml.XmlNode node in xmlResponse.GetElementsByTagName("BookingDetails"))
             {
-                // A blank Surname leaves the entry as it was instead of clearing it.
-                if (!string.IsNullOrWhiteSpace(node.SelectSingleNode("Surname").InnerText))
+                // A blank or missing Surname leaves the entry as it was instead of clearing it.
+                if (!string.IsNullOrWhiteSpace(node.SelectSingleNode("Surname")?.InnerText))
                 { SurnameEdit.Text = node.SelectSingleNode("Surname").InnerText; }
 
-                if (!string.IsNullOrWhiteSpace(node.SelectSingleNode("GuestHouse").InnerText))
+                if (!string.IsNullOrWhiteSpace(node.SelectSingleNode("GuestHouse")?.InnerText))
                 { Title = node.SelectSingleNode("GuestHouse").InnerText; }
             }
 
@@ -176,7 +176,7 @@ namespace galbedex.Views
                 // the last blocked night. This reverses the AddDays(1) in SendBooking.
                 DepartLabel.Date = Convert.ToDateTime(node.SelectSingleNode("RoomDepart").InnerText).AddDays(-1);
 
-                RoomPicker.SelectedItem = node.SelectSingleNode("Room").InnerText;
+                RoomPicker.SelectedItem = node.SelectSingleNode("Room")?.InnerText;
             }
         }
 

@@ -266,9 +266,9 @@ public partial class NewBookingPage : ContentPage
         if (selectedIndex != 0 && selectedIndex != -1)
         {
             var r = System.Convert.ToString(s.ItemsSource[selectedIndex]);
-            // Each rate entry is split on ':' and the text after the first colon is the amount.
-            // For example, "Standard: 85.5" gives "85.5", shown as "85.50" by N2 in the current
-            // culture.
+            // Each rate entry is split on ':' and the text after the first colon is the amount,
+            // an invariant decimal. For example, "Standard: 85.5" gives "85.5", shown as "85.50"
+            // by N2 in the current culture.
             string[] rate = r.Split(System.Convert.ToChar(":"));
 
             // Entries carrying "No Rate" leave RateEdit unchanged, so a manually entered rate
@@ -276,7 +276,7 @@ public partial class NewBookingPage : ContentPage
             if (!rate[1].Contains("No Rate"))
             {
                 var amount = rate[1].Trim();
-                RateEdit.Text = Convert.ToDecimal(amount).ToString("N2");
+                RateEdit.Text = Convert.ToDecimal(amount, System.Globalization.CultureInfo.InvariantCulture).ToString("N2");
             }
         }
     }
@@ -308,8 +308,14 @@ public partial class NewBookingPage : ContentPage
         // Rates are looked up for the chosen room over the current arrive and depart dates.
         // Changing a date alone does not refresh the list.
         var Resp = Igemsdata.Rates(RoomPicker.SelectedItem.ToString(), System.Convert.ToDateTime(pickerArrive.Date).ToString("yyyy-MM-dd"), System.Convert.ToDateTime(pickerDepart.Date).ToString("yyyy-MM-dd"));
+        string result = await Resp;
+        if (result == "connerror" || result == "servererror" || result == "unauthorised")
+        {
+            await DisplayAlertAsync("Error", CommonCode.ConnError(result), "OK");
+            return;
+        }
         XmlDocument xmlList = new XmlDocument();
-        xmlList.LoadXml(await Resp);
+        xmlList.LoadXml(result);
         var nodelist = xmlList.GetElementsByTagName("rates");
         // A fresh collection is built on every room change, and it is reassigned to ItemsSource so
         // the picker shows the new list. The placeholder stays at index 0.

@@ -236,8 +236,14 @@ public partial class NewEntryPage : ContentPage
 
     private async Task FetchExpenseItems()
     {
+        string expenseData = await Igemsdata.ExpenseData();
+        if (expenseData == "connerror" || expenseData == "servererror" || expenseData == "unauthorised")
+        {
+            await DisplayAlertAsync("Error", CommonCode.ConnError(expenseData), "OK");
+            return;
+        }
         XmlDocument xmlList = new XmlDocument();
-        xmlList.LoadXml(await Igemsdata.ExpenseData());
+        xmlList.LoadXml(expenseData);
 
         XmlNodeList expenseList = xmlList.GetElementsByTagName("expenses");
 
@@ -253,6 +259,14 @@ public partial class NewEntryPage : ContentPage
 
     private async void SaveEntry(object sender, EventArgs e)
     {
+        // The entry and its rooms were not loaded (opened offline, or the fetch failed), so there
+        // is nothing to save.
+        if (EntryItem == null || pickerRooms.SelectedItem == null)
+        {
+            await DisplayAlertAsync("Error", "The entry is not loaded.\nGo back and retry.", "OK");
+            return;
+        }
+
         var errmsg = "";
 
         // A description is only required when no expense item is selected, because an item
@@ -339,6 +353,12 @@ public partial class NewEntryPage : ContentPage
 
     private async void DeleteEntry(object sender, EventArgs e)
     {
+        if (EntryItem == null)
+        {
+            await DisplayAlertAsync("Error", "The entry is not loaded.\nGo back and retry.", "OK");
+            return;
+        }
+
         StringBuilder builder = new StringBuilder();
         builder.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n");
         builder.Append("<entry>\r\n");

@@ -31,7 +31,13 @@ public partial class PropertiesView : global::Microsoft.Maui.Controls.ContentPag
             System.Xml.XmlDocument xmlList = new System.Xml.XmlDocument();
             // PropertyData is fetched after PropertyID is set above, so the order of these steps
             // matters.
-            xmlList.LoadXml(await Igemsdata.PropertyData());
+            string result = await Igemsdata.PropertyData();
+            if (result == "connerror" || result == "servererror" || result == "unauthorised")
+            {
+                await DisplayAlertAsync("Error", CommonCode.ConnError(result), "OK");
+                return;
+            }
+            xmlList.LoadXml(result);
 
             // Get rooms
             System.Xml.XmlNodeList RoomList = xmlList.GetElementsByTagName("Rooms");

@@ -57,9 +57,9 @@ public partial class RatesPage : ContentPage
 
     private void ViewRates(object sender, EventArgs e)
     {
-        // This is a reference comparison with the literal, so it matches only when the selected
-        // string is that same instance.
-        if (PlanPicker.SelectedItem == (object)"--Select--")
+        // Nothing is viewed without a plan. The literal is a reference comparison, so it matches
+        // only when the selected string is that same instance.
+        if (PlanPicker.SelectedItem == null || PlanPicker.SelectedItem == (object)"--Select--")
         {
             return;
         }

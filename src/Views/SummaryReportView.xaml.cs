@@ -33,7 +33,9 @@ namespace galbedex.Views
 
         private void DataGrid_SelectionChanged(object sender, DataGridSelectionChangedEventArgs e)
         {
-            // Only the first added row is read.
+            // Only the first added row is read; a change that only removes rows opens nothing.
+            if (e.AddedRows.Count == 0)
+                return;
             var item = e.AddedRows[0] as BookingsSummaryItems;
 
             // An ID of "0" marks a row with no booking, so there is nothing to open.

@@ -77,6 +77,12 @@ public class BookingDetailTests
         Assert.Matches(@"! launcher https://\S+/mobileinvoices/\S*reservationform", phone.Do("tap Reservation Form"));
         Assert.Matches(@"! launcher https://\S+/mobileinvoices/\S*guest", phone.Do("tap Guest Account", "tap Invoice"));
         Assert.Matches(@"! launcher https://\S+/mobileinvoices/\S*agent", phone.Do("tap Agent Account", "tap Invoice"));
+
+        // A booking that failed to load: the invoice request alerts instead of failing on the missing booking.
+        phone.Do("tap Search", "type SearchText DEMO-1001", "tap SearchText");
+        var screen = phone.Unreachable("row 1", "tap Guest Account", "tap Invoice");
+        Assert.Contains("! alert \"Error\": iGEMS server error.", screen);
+        Assert.DoesNotContain("crash", screen);
     }
 
     /// <summary>How many of today's audit rows the server holds for a booking (one per stored change).</summary>
@@ -95,6 +101,11 @@ public class BookingDetailTests
         if (screen.Contains("SwitchIn: switch off")) phone.Do("toggle SwitchIn");
         if (screen.Contains("SwitchOut: switch off")) phone.Do("toggle SwitchOut");
         var changes = await AuditRows("1004");
+
+        // A check-out the server never got is reported and the switch is put back.
+        screen = phone.Unreachable("toggle SwitchOut");
+        Assert.Contains("! alert \"Error\": iGEMS server error.", screen);
+        Assert.Contains("SwitchOut: switch on", screen);
         for (int i = 0; i < 2; i++)
         {
             screen = Find("DEMO-1004");
@@ -112,6 +123,12 @@ public class BookingDetailTests
         var screen = Open("DEMO-1003");
         var to = Value(screen, "Email").Split(';');
         Assert.Contains("! email to " + string.Join(", ", to) + ";", phone.Do("tap Email Guest"));
+
+        // A booking that failed to load has no addresses: the composer opens empty.
+        phone.Do("tap Search", "type SearchText DEMO-1003", "tap SearchText");
+        screen = phone.Unreachable("row 1", "tap Email Guest");
+        Assert.Contains("! email to ;", screen);
+        Assert.DoesNotContain("crash", screen);
     }
 
     [Fact]
@@ -157,6 +174,13 @@ public class BookingDetailTests
         Assert.Equal(before[0] + 50m, Balances(screen)[0]);
         row = Rows(screen).Last(r => r.Desc.StartsWith("Dinner")).Row;
         Assert.Equal(before, Balances(phone.Do($"row {row}", "tap Delete")));
+
+        // Opened offline, the form has no entry to save: Save alerts and the form stays.
+        phone.Do("offline");
+        try { screen = phone.Do("tap Add Entry", "type DescEdit Tip", "type AmountEdit 5.00", "tap Save"); }
+        finally { phone.Do("online"); }
+        Assert.Contains("! alert \"Error\": The entry is not loaded.", screen);
+        Assert.IsType<NewEntryPage>(phone.CurrentPage);
     }
 
     [Fact]

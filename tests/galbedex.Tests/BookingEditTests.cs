@@ -1,5 +1,6 @@
 // Jobs J11-J15: new and edited bookings, blocks and the availability calendar, driven as a user does; then
 // the rules they rest on. Each test books on a random far date with a unique name, so others' data stays apart.
+using System.Globalization;
 using System.Text.RegularExpressions;
 using Microsoft.Maui;
 using static galbedex.Tests.PhoneFixture;
@@ -66,6 +67,16 @@ public class BookingEditTests
         screen = phone.Do("tap Search", "type SearchText " + name, "tap SearchText");
         Assert.Contains("1 results", screen);
         Assert.Contains(name + ", Ann", screen);
+
+        // On a decimal-comma device the server's rate keeps its amount; an unreachable server's rates alert.
+        phone.Do("tap New", "tap New Reservation", "date pickerArrive " + Ymd(day), "date pickerDepart " + Ymd(day.AddDays(2)));
+        CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+        try { screen = phone.Do("pick RoomPicker Room 2", "pick RateTypePicker Double Standard: " + rate); }
+        finally { CultureInfo.DefaultThreadCurrentCulture = null; }
+        Assert.Contains($"RateEdit: \"{decimal.Parse(rate, CultureInfo.InvariantCulture).ToString("N2", new CultureInfo("de-DE"))}\"", screen);
+        screen = phone.Unreachable("pick RoomPicker Room 3");
+        Assert.Contains("! alert \"Error\": iGEMS server error.", screen);
+        Assert.DoesNotContain("crash", screen);
     }
 
     [Fact]
@@ -93,6 +104,12 @@ public class BookingEditTests
         screen = phone.Do("tap Search", "type SearchText " + name, "tap SearchText");
         Assert.Contains("1 results", screen);
         Assert.Contains(reference, screen);
+
+        // With the server unreachable the room's editor alerts rather than opening blank without a word.
+        phone.Do("row 1", "tap Rooms");
+        screen = phone.Unreachable("row 1");
+        Assert.Contains("! alert \"Error\": iGEMS server error.", screen);
+        Assert.Contains("EDIT BOOKING", screen);
     }
 
     [Fact]
@@ -164,6 +181,11 @@ public class BookingEditTests
         screen = phone.Do("type SurnameEdit " + other, "type ForenameEdit Bo", "pick RoomTypePicker Double", "type RateEdit 70", "tap Save Booking");
         Assert.Contains("Surname: | " + other, screen);
         Assert.Contains($"[{other}]", Grid(Calendar(day))[3]);
+
+        // Saturday and Sunday are the shaded dates.
+        var shaded = phone.Phone.Run(() => ((IVisualTreeElement)phone.CurrentPage).GetVisualTreeDescendants().OfType<Label>()
+            .Where(l => Microsoft.Maui.Graphics.Color.FromRgba("#454545").Equals(l.BackgroundColor)).Select(l => l.Text[..3]).Distinct().Order());
+        Assert.Equal(new[] { "Sat", "Sun" }, shaded);
     }
 
     [Fact]

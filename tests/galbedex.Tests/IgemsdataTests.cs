@@ -12,7 +12,7 @@ public class IgemsdataTests
     public IgemsdataTests(PhoneFixture phone) => this.phone = phone;
 
     [Fact]
-    public async Task Calls_go_to_the_ServerAddress_setting_and_an_unreachable_one_gives_servererror_or_the_exception_text()
+    public async Task Calls_go_to_the_ServerAddress_setting_and_an_unreachable_one_gives_servererror()
     {
         Assert.Contains("<GuestHouse>Seaview Guest House</GuestHouse>", await Igemsdata.PropertyList("DEMO", "manager", "2026-01-01"));
         try
@@ -20,9 +20,8 @@ public class IgemsdataTests
             Preferences.Set("ServerAddress", "http://127.0.0.1:1/mobile/");
             Assert.Equal("servererror", await Igemsdata.Search("Smith"));
             Assert.Equal("servererror", await Igemsdata.HomeCounts());
-            string text = await Igemsdata.StaticData();
-            Assert.NotEqual("servererror", text);
-            Assert.DoesNotContain("<", text);
+            Assert.Equal("servererror", await Igemsdata.StaticData());
+            Assert.Equal("servererror", await Igemsdata.PropertyList("DEMO", "manager", "2026-01-01"));
         }
         finally
         {

@@ -2,6 +2,7 @@
 // (MAUI's Application.Current is static) through the phone stand-in, with its own preferences file.
 // Tests drive it with the console's commands (Do), so a test takes the path a user's run takes.
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Maui.Storage;
 using PhoneHost;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -29,6 +30,15 @@ public sealed class PhoneFixture : IAsyncLifetime
         string printed = Screen;
         foreach (var command in commands) printed = Do(command);
         return printed;
+    }
+
+    /// <summary>Runs the commands with the app's ServerAddress setting at a port where no server listens, then
+    /// points it back; returns what the last one printed.</summary>
+    public string Unreachable(params string[] commands)
+    {
+        Preferences.Set("ServerAddress", "http://127.0.0.1:1/mobile/");
+        try { return Do(commands); }
+        finally { Preferences.Set("ServerAddress", ServerAddress); }
     }
 
     /// <summary>The current page as text.</summary>

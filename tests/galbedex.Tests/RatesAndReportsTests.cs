@@ -142,6 +142,13 @@ public class RatesAndReportsTests
         screen = phone.Do("row " + RowNumber(screen, surname));
         Assert.StartsWith("== BookingDetailPage", screen);
         Assert.Contains("Surname: | " + surname, screen);
+
+        // With the server unreachable the summary alerts and stays open.
+        phone.Do("tap Home");
+        screen = phone.Unreachable("tap Bookings");
+        Assert.Contains("! alert \"Error\": iGEMS server error.", screen);
+        Assert.DoesNotContain("crash", screen);
+        Assert.Contains("== SummaryReportView", screen);
     }
 
     [Fact]

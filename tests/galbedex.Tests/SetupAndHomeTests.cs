@@ -97,6 +97,15 @@ public class SetupAndHomeTests
         finally { App.NetworkStatus = true; }
         Assert.Contains("! alert \"No Internet\"", screen);
         Assert.Contains("== PropertiesView", screen);
+
+        // With the server unreachable, the list and a tap on a property alert and stay on the list.
+        foreach (var command in new[] { "date pickerButton " + Day(day.AddDays(1)), "row 1" })
+        {
+            screen = phone.Unreachable(command);
+            Assert.Contains("! alert \"Error\": iGEMS server error.", screen);
+            Assert.DoesNotContain("crash", screen);
+            Assert.Contains("== PropertiesView", screen);
+        }
     }
 
     [Fact]
