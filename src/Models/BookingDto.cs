@@ -1,6 +1,6 @@
 namespace galbedex.Models
 {
-    // Declared for BookingDetailPage.3.xaml.cs.
+    // Declared for BookingDetailPage.Services.cs.
     public interface ISecureStorageService { }
     public interface IApiService { }
     public interface INotificationService { }
