@@ -201,11 +201,11 @@ namespace galbedex
 
         private void ShowBook(object sender, EventArgs e)
         {
-            // "-select-" is the placeholder room type, so a new booking opens with no room type
-            // chosen and today's date.
-            string selectedRoomType = "-select-";
+            // "-select-" is the placeholder room, so a new booking opens with no room chosen and
+            // today's date.
+            string selectedRoom = "-select-";
             DateTime curDate = DateTime.Today;
-            var myTabPage = new NavigationPage(new BookPage(selectedRoomType, curDate));
+            var myTabPage = new NavigationPage(new BookPage(selectedRoom, curDate));
             this.MainPage = myTabPage;
         }
 

@@ -519,14 +519,14 @@ public static class Igemsdata
 			xml.LoadXml(result);
 			// Keeps the response node list so it can be walked again below. That list is the same
 			// set the loop iterates.
-			var dd = xml.GetElementsByTagName("response");
+			var responses = xml.GetElementsByTagName("response");
 			foreach (XmlNode thing in xml.GetElementsByTagName("response"))
 			{
 				strResponse = thing.SelectSingleNode("success")?.InnerText;
 			}
 			if (strResponse == "true")
 			{
-				foreach (XmlNode thing in dd)
+				foreach (XmlNode thing in responses)
 				{
 					// Side effect: a successful save replaces the global App.resID with the
 					// server's booking id. With no bookingid node it becomes null.

@@ -57,9 +57,9 @@ public partial class AvailabilityPage : ContentPage
         DateTime today = viewdate;
 
         // The date header column plus 19 day columns.
-        var rows = 20;
+        var columns = 20;
         // One row per unit plus the date header row. With no units only the header is built.
-        var cols = Units.Count + 1;
+        var rows = Units.Count + 1;
 
         //stack for date grid
         Grid dategrid = new Grid();
@@ -86,7 +86,7 @@ public partial class AvailabilityPage : ContentPage
         long unitid=0;
         string unitname=""; //to pass to new booking page
 
-        for (int a = 0; a < cols; a++)
+        for (int a = 0; a < rows; a++)
         {
             // Both grids use 50-high rows so each unit name lines up with its row of cells. Row 0
             // of propgrid stays empty beside the date header.
@@ -96,7 +96,7 @@ public partial class AvailabilityPage : ContentPage
             RowDefinition rowd2 = new RowDefinition() { Height = 50 };
             dategrid.RowDefinitions.Add(rowd2);
 
-            for (int i = 0; i < rows; i++)
+            for (int i = 0; i < columns; i++)
             {
 
                 if (a == 0 && i > 0)
@@ -287,25 +287,25 @@ public partial class AvailabilityPage : ContentPage
             unitcount++;
         }
 
-        var hostedBgProp = "#3CB371";
+        var statusColour = "#3CB371";
 
         foreach (XmlNode node in xmlDoc.GetElementsByTagName("Bookings"))
         {
-            int stidx = Convert.ToInt32(node.SelectSingleNode("Status")?.InnerText);
+            int status = Convert.ToInt32(node.SelectSingleNode("Status")?.InnerText);
 
-            switch(stidx)
+            switch(status)
             {
                 case 1: 
-                    hostedBgProp = "#3CB371";
+                    statusColour = "#3CB371";
                     break;
                 case 2:
-                    hostedBgProp = "#e64949";
+                    statusColour = "#e64949";
                     break;
                 case 4:
-                    hostedBgProp = "#477dbf";
+                    statusColour = "#477dbf";
                     break;
                 case 5:
-                    hostedBgProp = "#c99b51";
+                    statusColour = "#c99b51";
                     break;
             }
 
@@ -322,9 +322,9 @@ public partial class AvailabilityPage : ContentPage
                 StartTime = startdate,
                 EndTime = enddate,
                 Subject = node.SelectSingleNode("Surname")?.InnerText,
-                Color = Color.FromArgb(hostedBgProp),
+                Color = Color.FromArgb(statusColour),
                 ID = node.SelectSingleNode("resID")?.InnerText,
-                Status = stidx,
+                Status = status,
                 Resources = Convert.ToInt64(node.SelectSingleNode("roomID")?.InnerText),
                 Days = totaldays
             };

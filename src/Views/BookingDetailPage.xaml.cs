@@ -22,7 +22,7 @@ namespace galbedex.Views
 
         #endregion ------------------------------------
 
-        #region -----   ConNSTRUCTOR   -----
+        #region -----   CONSTRUCTOR   -----
         /// <summary>
         /// GetData is async void and not awaited, so the constructor returns before the booking
         /// loads and any load error only shows as an alert.
@@ -148,9 +148,9 @@ namespace galbedex.Views
                     Infants = node.SelectSingleNode("infants").InnerText
                 });
             }
-            foreach (var wp in rooms)
+            foreach (var room in rooms)
             {
-                Rooms.Add(wp);
+                Rooms.Add(room);
             }
 
             // guest account
@@ -189,9 +189,9 @@ namespace galbedex.Views
                         });
                 }
 
-                foreach (var ws in guestaccount)
+                foreach (var entry in guestaccount)
                 {
-                    GuestAccount.Add(ws);
+                    GuestAccount.Add(entry);
                 }
 
                 nodeList = doc.GetElementsByTagName("guestbalances");
@@ -241,9 +241,9 @@ namespace galbedex.Views
                         });
                 }
 
-                foreach (var ww in agentaccount)
+                foreach (var entry in agentaccount)
                 {
-                    AgentAccount.Add(ww);
+                    AgentAccount.Add(entry);
                 }
 
                 nodeList = doc.GetElementsByTagName("agentbalances");
@@ -257,7 +257,7 @@ namespace galbedex.Views
 
             // ActiveView picks the opening tab. The save handlers pass 4, 5 and 6 to return to the
             // notes and tasks tabs they came from.
-            BookingTabVIew.SelectedIndex = ActiveView;
+            BookingTabView.SelectedIndex = ActiveView;
 
             // The binding context is set last so the bindings only see the collections once they
             // are filled.

@@ -151,12 +151,12 @@ public partial class NewBookingPage : ContentPage
                 break;
         }
 
-        var xmlsettings = new StringBuilder();
+        var bookingXml = new StringBuilder();
 
-        xmlsettings.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n");
-        xmlsettings.Append("<booking>\r\n");
-        xmlsettings.Append("<property hotel_id=\"" + App.PropertyCode + "\" ghid=\"" + App.PropertyID.ToString() + "\" user=\"" + App.Username + "\" key=\"YOUR_API_KEY\"/>");
-        xmlsettings.Append("<bookingtype>" + bookingtype + "</bookingtype>\r\n");
+        bookingXml.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n");
+        bookingXml.Append("<booking>\r\n");
+        bookingXml.Append("<property hotel_id=\"" + App.PropertyCode + "\" ghid=\"" + App.PropertyID.ToString() + "\" user=\"" + App.Username + "\" key=\"YOUR_API_KEY\"/>");
+        bookingXml.Append("<bookingtype>" + bookingtype + "</bookingtype>\r\n");
 
         // Only modified and added rooms refer to an existing reservation. A new booking sends
         // neither prevref nor guestroomid.
@@ -164,32 +164,32 @@ public partial class NewBookingPage : ContentPage
         {
             // SecurityElement.Escape replaces <, >, &, " and ' with XML entities, so typed text
             // cannot break the element or attribute it sits in.
-            xmlsettings.Append("<prevref>" + SecurityElement.Escape(prevref) + "</prevref>\r\n");
-            xmlsettings.Append("<guestroomid>" + App.GuestRoomID + "</guestroomid>\r\n");
+            bookingXml.Append("<prevref>" + SecurityElement.Escape(prevref) + "</prevref>\r\n");
+            bookingXml.Append("<guestroomid>" + App.GuestRoomID + "</guestroomid>\r\n");
 
         }
-        xmlsettings.Append("<status>" + status + "</status>\r\n");
+        bookingXml.Append("<status>" + status + "</status>\r\n");
         // Surname and forename are non-empty here because of the checks above, so Trim cannot meet
         // null. The optional fields fall back to "".
-        xmlsettings.Append("<surname>" + SecurityElement.Escape(SurnameEdit.Text.Trim()) + "</surname>\r\n");
-        xmlsettings.Append("<forename>" + SecurityElement.Escape(ForenameEdit.Text.Trim()) + "</forename>\r\n");
-        xmlsettings.Append("<telephone>" + SecurityElement.Escape((TelephoneEdit.Text ?? "").Trim()) + "</telephone>\r\n");
-        xmlsettings.Append("<mobile>" + SecurityElement.Escape((MobileEdit.Text ?? "").Trim()) + "</mobile>\r\n");
-        xmlsettings.Append("<email>" + SecurityElement.Escape((EmailEdit.Text ?? "").Trim()) + "</email>\r\n");
-        xmlsettings.Append("<country>" + SecurityElement.Escape(CountryPicker.SelectedItem.ToString()) + "</country>\r\n");
-        xmlsettings.Append("<agent>" + SecurityElement.Escape(AgentPicker.SelectedItem.ToString()) + "</agent>\r\n");
+        bookingXml.Append("<surname>" + SecurityElement.Escape(SurnameEdit.Text.Trim()) + "</surname>\r\n");
+        bookingXml.Append("<forename>" + SecurityElement.Escape(ForenameEdit.Text.Trim()) + "</forename>\r\n");
+        bookingXml.Append("<telephone>" + SecurityElement.Escape((TelephoneEdit.Text ?? "").Trim()) + "</telephone>\r\n");
+        bookingXml.Append("<mobile>" + SecurityElement.Escape((MobileEdit.Text ?? "").Trim()) + "</mobile>\r\n");
+        bookingXml.Append("<email>" + SecurityElement.Escape((EmailEdit.Text ?? "").Trim()) + "</email>\r\n");
+        bookingXml.Append("<country>" + SecurityElement.Escape(CountryPicker.SelectedItem.ToString()) + "</country>\r\n");
+        bookingXml.Append("<agent>" + SecurityElement.Escape(AgentPicker.SelectedItem.ToString()) + "</agent>\r\n");
         // Dates are sent as yyyy-MM-dd, for example 2025-03-07, whatever the format the picker
         // displays.
-        xmlsettings.Append("<arrive>" + Arrive.ToString("yyyy-MM-dd") + "</arrive>\r\n");
-        xmlsettings.Append("<depart>" + Depart.ToString("yyyy-MM-dd") + "</depart>\r\n");
-        xmlsettings.Append("<discount>" + SecurityElement.Escape((DiscountEdit.Text ?? "").Trim()) + "</discount>\r\n");
+        bookingXml.Append("<arrive>" + Arrive.ToString("yyyy-MM-dd") + "</arrive>\r\n");
+        bookingXml.Append("<depart>" + Depart.ToString("yyyy-MM-dd") + "</depart>\r\n");
+        bookingXml.Append("<discount>" + SecurityElement.Escape((DiscountEdit.Text ?? "").Trim()) + "</discount>\r\n");
 
         // The party counts come from the numeric entries, whose Minimum is 0.
-        xmlsettings.Append("<people adults=\"" + numericAdults.Value.ToString() + "\" children=\"" + numericChildren.Value.ToString() + "\" infants=\"" + numericInfants.Value.ToString() + "\"/>\r\n");
-        xmlsettings.Append("<room room_id=\"" + SecurityElement.Escape(RoomPicker.SelectedItem.ToString()) + "\" room_type=\"" + SecurityElement.Escape(RoomTypePicker.SelectedItem.ToString()) + "\" dnm=\"0\" rate=\"" + SecurityElement.Escape((RateEdit.Text ?? "").Trim()) + "\"/>\r\n");
-        xmlsettings.Append("</booking>\r\n");
+        bookingXml.Append("<people adults=\"" + numericAdults.Value.ToString() + "\" children=\"" + numericChildren.Value.ToString() + "\" infants=\"" + numericInfants.Value.ToString() + "\"/>\r\n");
+        bookingXml.Append("<room room_id=\"" + SecurityElement.Escape(RoomPicker.SelectedItem.ToString()) + "\" room_type=\"" + SecurityElement.Escape(RoomTypePicker.SelectedItem.ToString()) + "\" dnm=\"0\" rate=\"" + SecurityElement.Escape((RateEdit.Text ?? "").Trim()) + "\"/>\r\n");
+        bookingXml.Append("</booking>\r\n");
 
-        var _config = System.Convert.ToString(xmlsettings);
+        var _config = System.Convert.ToString(bookingXml);
         string Resp = await Igemsdata.SaveBooking(_config);
         // Only these three sentinel strings count as failure. Any other response is treated as
         // saved, and the page opens the booking detail.

@@ -59,7 +59,7 @@ public partial class RatesEntryPage : ContentPage
             err += "Select at least one weekday.\n";
         }
 
-        string strcombaserates = "";
+        string roomRate = "";
         // One adult rate per occupancy row, joined with underscores in list order, e.g.
         // "120_140_160" for three rows.
         foreach (RatesItems i in viewModel.AdultRates)
@@ -72,13 +72,13 @@ public partial class RatesEntryPage : ContentPage
             }
             else
             {
-                strcombaserates += str + "_";
+                roomRate += str + "_";
             }
         }
-        if (strcombaserates.Length > 0)
+        if (roomRate.Length > 0)
         {
             // Drops the trailing underscore left by the loop; skipped when no rate was added.
-            strcombaserates = strcombaserates.Remove(strcombaserates.Length - 1, 1);
+            roomRate = roomRate.Remove(roomRate.Length - 1, 1);
         }
 
         // Only an empty string is caught here; a null or all-space rate passes and is sent as
@@ -123,7 +123,7 @@ public partial class RatesEntryPage : ContentPage
             // bool.ToString gives "True" or "False".
             stb.Append("<Weekdays Mo=\"" + viewModel.CbMon.ToString() + "\" Tu=\"" + viewModel.CbTue.ToString() + "\" We=\"" + viewModel.CbWed.ToString() + "\" Th=\"" + viewModel.CbThu.ToString() + "\" Fr=\"" + viewModel.CbFri.ToString() + "\" Sa=\"" + viewModel.CbSat.ToString() + "\" Su=\"" + viewModel.CbSun.ToString() + "\"/>");
             stb.Append("<RatePlan>" + viewModel.RatePlanName + "</RatePlan>");
-            stb.Append("<RoomRate>" + strcombaserates + "</RoomRate>");
+            stb.Append("<RoomRate>" + roomRate + "</RoomRate>");
             stb.Append("<ChildRate>" + (viewModel.ChildRate ?? "").Trim() + "</ChildRate>");
             stb.Append("<InfantRate>" + (viewModel.InfantRate ?? "").Trim() + "</InfantRate>");
             stb.Append("<Percentage>" + (viewModel.Percentage ?? "").Trim() + "</Percentage>");

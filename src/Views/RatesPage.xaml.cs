@@ -70,7 +70,7 @@ public partial class RatesPage : ContentPage
 
     }
 
-    private void Button_Clicked(object sender, DateChangedEventArgs e)
+    private void DatePicker_DateSelected(object sender, DateChangedEventArgs e)
     {
         DatePicker.Date = e.NewDate;
     }
