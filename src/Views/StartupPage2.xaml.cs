@@ -48,7 +48,7 @@ public partial class StartupPage2 : ContentPage
 
         string result = await Igemsdata.PropertyList(code, user, DateTime.Today.ToString("yyyy-MM-dd"));
 
-        // PropertyList returns the exception text when the server cannot be reached.
+        // PropertyList returns "unauthorised" or "servererror" in place of XML when it fails.
         XmlDocument xmlList = new XmlDocument();
         try
         {
