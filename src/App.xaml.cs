@@ -183,20 +183,17 @@ namespace galbedex
         /// </summary>
         private void ShowAvailability(object sender, EventArgs e)
         {
-            var myTabPage = new NavigationPage(new AvailabilityPage());
-            this.MainPage = myTabPage;
+            this.MainPage = new NavigationPage(new AvailabilityPage());
         }
 
         private void ShowHome(object sender, EventArgs e)
         {
-            var myTabPage = new NavigationPage(new HomePage());
-            this.MainPage = myTabPage;
+            this.MainPage = new NavigationPage(new HomePage());
         }
 
         private void ShowSearch(object sender, EventArgs e)
         {
-            var myTabPage = new NavigationPage(new SearchPage());
-            this.MainPage = myTabPage;
+            this.MainPage = new NavigationPage(new SearchPage());
         }
 
         private void ShowBook(object sender, EventArgs e)
@@ -205,14 +202,12 @@ namespace galbedex
             // today's date.
             string selectedRoom = "-select-";
             DateTime curDate = DateTime.Today;
-            var myTabPage = new NavigationPage(new BookPage(selectedRoom, curDate));
-            this.MainPage = myTabPage;
+            this.MainPage = new NavigationPage(new BookPage(selectedRoom, curDate));
         }
 
         private void ShowMore(object sender, EventArgs e)
         {
-            var myTabPage = new NavigationPage(new MoreOptionsPage());
-            this.MainPage = myTabPage;
+            this.MainPage = new NavigationPage(new MoreOptionsPage());
         }
 
         /// <summary>

@@ -513,7 +513,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 
-			string result = await (await httpClient.PostAsync(ServerAddress + "mobilenewbooking", new StringContent(strXML.ToString()))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "mobilenewbooking", new StringContent(strXML))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -558,7 +558,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 
-			string result = await (await httpClient.PostAsync(ServerAddress + "mobilenewblock", new StringContent(strXML.ToString()))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "mobilenewblock", new StringContent(strXML))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -593,7 +593,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 
-			string result = await (await httpClient.PostAsync(ServerAddress + "mobileinvoice", new StringContent(strXML.ToString()))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "mobileinvoice", new StringContent(strXML))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -853,7 +853,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 
-			string result = await (await httpClient.PostAsync(ServerAddress + "rateupdate", new StringContent(strXML.ToString()))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "rateupdate", new StringContent(strXML))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -942,7 +942,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 
-			string result = await (await httpClient.PostAsync(ServerAddress + "statemententry", new StringContent(strXML.ToString()))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "statemententry", new StringContent(strXML))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -983,7 +983,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 
-			string result = await (await httpClient.PostAsync(ServerAddress + "statemententry", new StringContent(strXML.ToString()))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "statemententry", new StringContent(strXML))).Content.ReadAsStringAsync();
 
 			XmlDocument xml = new XmlDocument();
 			xml.LoadXml(result);
@@ -1088,7 +1088,7 @@ public static class Igemsdata
 			HttpClientHandler handler = new HttpClientHandler();
 			HttpClient httpClient = new HttpClient(handler);
 
-			string result = await (await httpClient.PostAsync(ServerAddress + "checkedinout", new StringContent(strXML.ToString()))).Content.ReadAsStringAsync();
+			string result = await (await httpClient.PostAsync(ServerAddress + "checkedinout", new StringContent(strXML))).Content.ReadAsStringAsync();
 
 			string GoodResult = "";
 			XmlDocument xml = new XmlDocument();

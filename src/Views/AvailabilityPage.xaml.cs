@@ -316,8 +316,7 @@ public partial class AvailabilityPage : ContentPage
             // Out 4 Mar 10:00 give 3 days; In and Out on the same day give 1.
             var totaldays = Math.Max(1, totald.Days);
 
-            var @event = new Event();
-            @event = new Event
+            var @event = new Event
             {
                 StartTime = startdate,
                 EndTime = enddate,

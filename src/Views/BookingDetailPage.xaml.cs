@@ -396,7 +396,7 @@ namespace galbedex.Views
             // "", so the list is never null.
             // Splitting on ';' with None keeps empty parts, so "a@x;b@y" gives two recipients and
             // "a@x;" gives "a@x" and "".
-            List<string> result = string.Format("{0}", Item?.Email).Split(Convert.ToChar(";"), StringSplitOptions.None).ToList();
+            List<string> result = string.Format("{0}", Item?.Email).Split(';', StringSplitOptions.None).ToList();
 
             await SendEmail(result);
         }

@@ -59,7 +59,7 @@ namespace galbedex.Views
         {
             // Saved under "CurrentTheme" and applied at once, so the choice survives restarts and
             // the page recolours without reopening.
-            App.CurrentTheme = Convert.ToBoolean(SwitchTheme.IsToggled);
+            App.CurrentTheme = SwitchTheme.IsToggled;
 
             // UpdateUserPreferences
             Preferences.Set("CurrentTheme", App.CurrentTheme);

@@ -34,13 +34,12 @@ namespace galbedex.Views
                 DeleteButton.IsVisible = false;
 
                 // Set dates and picker selection
-                DateTime FromDt = FromDate, ToDt = FromDate;
                 SurnameEdit.Text = "Blocked";
 
                 // Formatting and parsing back drops the time of day so the picker holds a plain
                 // date.
-                ArriveLabel.Date = Convert.ToDateTime(FromDt.ToString("dd MMM yyyy"));
-                DepartLabel.Date = Convert.ToDateTime(ToDt.ToString("dd MMM yyyy"));
+                ArriveLabel.Date = Convert.ToDateTime(FromDate.ToString("dd MMM yyyy"));
+                DepartLabel.Date = Convert.ToDateTime(FromDate.ToString("dd MMM yyyy"));
 
                 RoomPicker.SelectedItem = RoomName;
             }

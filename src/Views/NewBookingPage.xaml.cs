@@ -189,8 +189,7 @@ public partial class NewBookingPage : ContentPage
         bookingXml.Append("<room room_id=\"" + SecurityElement.Escape(RoomPicker.SelectedItem.ToString()) + "\" room_type=\"" + SecurityElement.Escape(RoomTypePicker.SelectedItem.ToString()) + "\" dnm=\"0\" rate=\"" + SecurityElement.Escape((RateEdit.Text ?? "").Trim()) + "\"/>\r\n");
         bookingXml.Append("</booking>\r\n");
 
-        var _config = System.Convert.ToString(bookingXml);
-        string Resp = await Igemsdata.SaveBooking(_config);
+        string Resp = await Igemsdata.SaveBooking(bookingXml.ToString());
         // Only these three sentinel strings count as failure. Any other response is treated as
         // saved, and the page opens the booking detail.
         if (Resp == "connerror" || Resp == "servererror" || Resp == "unauthorised")
@@ -269,7 +268,7 @@ public partial class NewBookingPage : ContentPage
             // Each rate entry is split on ':' and the text after the first colon is the amount,
             // an invariant decimal. For example, "Standard: 85.5" gives "85.5", shown as "85.50"
             // by N2 in the current culture.
-            string[] rate = r.Split(System.Convert.ToChar(":"));
+            string[] rate = r.Split(':');
 
             // Entries carrying "No Rate" leave RateEdit unchanged, so a manually entered rate
             // survives.
@@ -307,8 +306,7 @@ public partial class NewBookingPage : ContentPage
     {
         // Rates are looked up for the chosen room over the current arrive and depart dates.
         // Changing a date alone does not refresh the list.
-        var Resp = Igemsdata.Rates(RoomPicker.SelectedItem.ToString(), System.Convert.ToDateTime(pickerArrive.Date).ToString("yyyy-MM-dd"), System.Convert.ToDateTime(pickerDepart.Date).ToString("yyyy-MM-dd"));
-        string result = await Resp;
+        string result = await Igemsdata.Rates(RoomPicker.SelectedItem.ToString(), System.Convert.ToDateTime(pickerArrive.Date).ToString("yyyy-MM-dd"), System.Convert.ToDateTime(pickerDepart.Date).ToString("yyyy-MM-dd"));
         if (result == "connerror" || result == "servererror" || result == "unauthorised")
         {
             await DisplayAlertAsync("Error", CommonCode.ConnError(result), "OK");

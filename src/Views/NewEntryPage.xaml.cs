@@ -95,7 +95,7 @@ public partial class NewEntryPage : ContentPage
             // The amount is the unit price times the quantity, with the quantity truncated to a
             // whole number. For example, 12.50 × 3 gives 37.50. This overwrites any amount typed
             // by hand.
-            var amount = Convert.ToDecimal(Convert.ToDecimal(words[1].Trim()) * Convert.ToInt32(numericQuantity.Value));
+            var amount = Convert.ToDecimal(words[1].Trim()) * Convert.ToInt32(numericQuantity.Value);
             AmountEdit.Text = amount.ToString();
         }
     }

@@ -1,12 +1,12 @@
 #pragma warning disable
 namespace galbedex.Views;
 
-public partial class PropertiesView : global::Microsoft.Maui.Controls.ContentPage
+public partial class PropertiesView : ContentPage
 {
     public PropertiesView()
     {
         InitializeComponent();
-        pickerButton.Date = Convert.ToDateTime(Convert.ToDateTime(App.StatusDate.ToString("dd MMM yyyy")));
+        pickerButton.Date = Convert.ToDateTime(App.StatusDate.ToString("dd MMM yyyy"));
     }
     public async void OnItemSelected(object sender, EventArgs args)
     {

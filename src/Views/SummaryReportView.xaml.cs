@@ -45,7 +45,7 @@ namespace galbedex.Views
                 return;
             }
 
-            Navigation.PushAsync(new BookingDetailPage(item.ID.ToString(), 0));
+            Navigation.PushAsync(new BookingDetailPage(item.ID, 0));
         }
 
         private void PickerButton_DateSelected(object sender, DateChangedEventArgs e)
